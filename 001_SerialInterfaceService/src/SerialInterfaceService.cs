@@ -197,11 +197,10 @@ namespace SerialInterfaceService
                 {
                     if (((string)_jsonReader[_model.modelName][_model.serialNumber]["METHOD"][index][jsonPort]).Equals("null"))
                     {
-                        continue;
+                        // A "null" port is left unset but keeps its UART index.
                     }
-
                     // A saved registry value takes precedence over the profile's default.
-                    if (regMachine.GetValue(jsonPort) == null)
+                    else if (regMachine.GetValue(jsonPort) == null)
                     {
                         // RS-232 maps to 0, RS-485 to 1 and RS-422 to 2, a missing entry to 4, and
                         // any other text to -1.
