@@ -23,3 +23,11 @@ serial: native
 	BOARD_DIR=$(SCRATCH)/serial/board MONO_REGISTRY_PATH=$(SCRATCH)/serial/registry \
 	mono-service --no-daemon -d:$(CURDIR)/001_SerialInterfaceService/bin/Debug/net48 \
 	-l:$(SCRATCH)/serial/serial.lock SerialInterfaceService.exe
+
+power: native
+	dotnet build 002_Mx5GPowerService
+	rm -rf $(SCRATCH)/power && mkdir -p $(SCRATCH)/power
+	cp -r stubs/board $(SCRATCH)/power/
+	BOARD_DIR=$(SCRATCH)/power/board MONO_EVENTLOG_TYPE=local:$(SCRATCH)/power/eventlog \
+	mono-service --no-daemon -d:$(CURDIR)/002_Mx5GPowerService/bin/Debug/net48 \
+	-l:$(SCRATCH)/power/power.lock Mx5GPowerService.exe

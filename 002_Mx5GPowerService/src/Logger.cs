@@ -6,7 +6,6 @@ namespace Mx5GPowerService
 {
     public class Logger
     {
-        private string logPath;
         private int logSize;
 
         public string FilePath { get; set; }
@@ -59,8 +58,7 @@ namespace Mx5GPowerService
         public void SetLogPath(string logPath)
         {
             Console.Write("Logger : SetLogPath");
-            // This field is separate from LogPath, so it doesn't change where LogEvent writes.
-            this.logPath = logPath;
+            this.LogPath = logPath;
         }
 
         public void SetLogSize(int logSize)
