@@ -22,7 +22,7 @@ static void read_text(const char *name, char *out)
     FILE *f = board_file(name, -1, "r");
     out[0] = '\0';
     if (f) {
-        if (fscanf(f, "%15s", out) != 1)
+        if (fscanf(f, "%15[^\r\n]", out) != 1)
             out[0] = '\0';
         fclose(f);
     }
