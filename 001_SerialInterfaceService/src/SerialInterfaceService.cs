@@ -124,10 +124,11 @@ namespace SerialInterfaceService
             // The list is cleared because this runs again on every resume.
             _currentPort.Clear();
 
-            ManagementClass managementClass =
-                new ManagementClass(wmipath + ":" + wmiclass);
-
-            foreach (ManagementObject mgmtObject in managementClass.GetInstances())
+            using (ManagementClass managementClass =
+                new ManagementClass(wmipath + ":" + wmiclass))
+            using (ManagementObjectCollection instances = managementClass.GetInstances())
+            foreach (ManagementObject mgmtObject in instances)
+            using (mgmtObject)
             {
                 if (mgmtObject["InstanceName"].ToString().Contains("ACPI\\PNP0501") || mgmtObject["InstanceName"].ToString().Contains(@"FTDIBUS\VID_0403+PID_6011"))
                 {
@@ -169,12 +170,14 @@ namespace SerialInterfaceService
 
             try
             {
-                jsonString = new StreamReader(jsonFile).ReadToEnd();
+                using (StreamReader reader = new StreamReader(jsonFile))
+                    jsonString = reader.ReadToEnd();
 
             }
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                throw;
             }
 
             return jsonString;

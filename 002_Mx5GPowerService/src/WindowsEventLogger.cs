@@ -25,8 +25,8 @@ namespace Mx5GPowerService
         public void WriteToWindowsEvent(string aMessage, EventLogEntryType aType)
         {
             // The source must already be registered against LogName, or WriteEntry fails.
-            EventLog eventLogger = new EventLog(LogName) { Source = LogSource };
-            eventLogger.WriteEntry(aMessage, aType, LogID);
+            using (EventLog eventLogger = new EventLog(LogName) { Source = LogSource })
+                eventLogger.WriteEntry(aMessage, aType, LogID);
         }
 
         public void DelectEventLogger(string logSource)
