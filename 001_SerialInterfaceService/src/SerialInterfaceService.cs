@@ -165,7 +165,7 @@ namespace SerialInterfaceService
 
         private string ReadJson()
         {
-            string jsonString = "";
+            string jsonString;
             string jsonFile = String.Format(@".\MxspProfile\MxspProfile[{0}].json", _model.modelName);
 
             try
