@@ -91,7 +91,7 @@ namespace Tests
             Assert.Equal(EventLogEntryType.Warning, entry.EntryType);
             Assert.Equal(7, entry.InstanceId);
 
-            eventLogger.DelectEventLogger("TestSource");
+            eventLogger.DeleteEventLogger("TestSource");
             Assert.False(EventLog.SourceExists("TestSource"));
         }
     }

@@ -29,7 +29,7 @@ namespace Mx5GPowerService
                 eventLogger.WriteEntry(aMessage, aType, LogID);
         }
 
-        public void DelectEventLogger(string logSource)
+        public void DeleteEventLogger(string logSource)
         {
             if (EventLog.SourceExists(logSource))
             {
